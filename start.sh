@@ -2,7 +2,7 @@
 # Installs what is missing, builds, and serves http://127.0.0.1:8080/Default.aspx until stopped.
 set -eu
 cd "$(dirname "$0")"
-if ! type -P mono fastcgi-mono-server4 nginx > /dev/null; then
+if ! dpkg -s mono-devel mono-fastcgi-server4 nginx-light > /dev/null 2>&1; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel mono-fastcgi-server4 nginx-light
 fi
