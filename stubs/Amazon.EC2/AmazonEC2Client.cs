@@ -26,7 +26,7 @@ namespace Amazon.EC2
   {
     class Instance
     {
-      public string Id, Password, Log;
+      public string Password, Log;
       public RSAParameters PublicKey;
       public bool Running;
     }
@@ -128,7 +128,7 @@ namespace Amazon.EC2
     static string ToPem( RSAParameters key )
     {
       byte[][] fields = { new byte[] { 0 }, key.Modulus, key.Exponent, key.D, key.P, key.Q, key.DP, key.DQ, key.InverseQ };
-      string base64 = Convert.ToBase64String(Der(0x30, fields.SelectMany(field => Der(0x02, Integer(field)))));
+      string base64 = Convert.ToBase64String(Der(0x30, fields.SelectMany(field => Der(0x02, Integer(field))).ToArray()));
       StringBuilder pem = new StringBuilder("-----BEGIN RSA PRIVATE KEY-----\n");
       for (int i = 0; i < base64.Length; i += 64)
         pem.Append(base64.Substring(i, Math.Min(64, base64.Length - i))).Append('\n');
@@ -136,17 +136,17 @@ namespace Amazon.EC2
     }
 
     // An unsigned big-endian number as the content of the shortest DER INTEGER
-    static IEnumerable<byte> Integer( byte[] value )
+    static byte[] Integer( byte[] value )
     {
       int skip = 0;
       while (skip < value.Length - 1 && value[skip] == 0)
         skip++;
-      return (value[skip] >= 0x80 ? new byte[] { 0 } : new byte[0]).Concat(value.Skip(skip));
+      return (value[skip] >= 0x80 ? new byte[] { 0 } : new byte[0]).Concat(value.Skip(skip)).ToArray();
     }
 
-    static byte[] Der( byte tag, IEnumerable<byte> content )
+    static byte[] Der( byte tag, byte[] content )
     {
-      int length = content.Count();
+      int length = content.Length;
       byte[] header = length < 0x80 ? new byte[] { tag, (byte)length }
         : length < 0x100 ? new byte[] { tag, 0x81, (byte)length }
         : new byte[] { tag, 0x82, (byte)(length >> 8), (byte)length };
@@ -160,8 +160,9 @@ namespace Amazon.EC2
         RSAParameters publicKey;
         if (!account.Keys.TryGetValue(request.KeyName, out publicKey))
           throw Error("InvalidKeyPair.NotFound", "no key pair " + request.KeyName);
-        foreach (string group in request.SecurityGroup.Where(group => !account.Groups.ContainsKey(group)))
-          throw Error("InvalidGroup.NotFound", "no group " + group);
+        string missing = request.SecurityGroup.FirstOrDefault(group => !account.Groups.ContainsKey(group));
+        if (missing != null)
+          throw Error("InvalidGroup.NotFound", "no group " + missing);
 
         byte[] secret = new byte[12];
         using (RandomNumberGenerator random = RandomNumberGenerator.Create())
@@ -169,7 +170,6 @@ namespace Amazon.EC2
         string id = "i-" + BitConverter.ToString(secret, 0, 4).Replace("-", "").ToLowerInvariant();
         account.Instances[id] = new Instance()
         {
-          Id = id,
           Password = Convert.ToBase64String(secret, 4, 8),
           PublicKey = publicKey,
           Log = "Instance " + id + " booted from image " + request.ImageId + " as " + request.InstanceType + "\r\n" +
@@ -178,10 +178,14 @@ namespace Amazon.EC2
         };
 
         // The instance is pending, so it has no address yet
-        RunningInstance running = new RunningInstance() { InstanceId = id, PublicDnsName = "" };
-        Reservation reservation = new Reservation() { RunningInstance = new List<RunningInstance>() { running } };
-        return new RunInstancesResponse() { RunInstancesResult = new RunInstancesResult() { Reservation = reservation } };
+        return new RunInstancesResponse() { RunInstancesResult = new RunInstancesResult() { Reservation = Reserve(id, "") } };
       });
+    }
+
+    static Reservation Reserve( string instanceId, string publicDnsName )
+    {
+      RunningInstance running = new RunningInstance() { InstanceId = instanceId, PublicDnsName = publicDnsName };
+      return new Reservation() { RunningInstance = new List<RunningInstance>() { running } };
     }
 
     public DescribeInstancesResponse DescribeInstances( DescribeInstancesRequest request )
@@ -193,8 +197,7 @@ namespace Amazon.EC2
         {
           // Once it is looked at, the instance has booted; its address is this machine
           account.Instances[id].Running = true;
-          RunningInstance running = new RunningInstance() { InstanceId = id, PublicDnsName = "localhost" };
-          reservations.Add(new Reservation() { RunningInstance = new List<RunningInstance>() { running } });
+          reservations.Add(Reserve(id, "localhost"));
         }
         return new DescribeInstancesResponse() { DescribeInstancesResult = new DescribeInstancesResult() { Reservation = reservations } };
       });
