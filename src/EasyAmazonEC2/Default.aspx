@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="EasyAmazonEC2.Default" %>
+<%@ Page Language="C#" Inherits="EasyAmazonEC2.Default" ValidateRequest="false" %>
 <!DOCTYPE html>
 <html>
 <head><title>Easy Amazon EC2</title></head>

@@ -136,7 +136,7 @@ namespace EasyAmazonEC2
             try
             {
                 // Try to get logs from the machine
-                MachineLogs.Text = HttpUtility.HtmlEncode(manager.GetInstanceLogs(MachineID.Text));
+                MachineLogs.Text = manager.GetInstanceLogs(MachineID.Text);
             }
             catch (Exception ex) { ShowError(ex); return; }
 
@@ -167,7 +167,7 @@ namespace EasyAmazonEC2
             Response.Clear();
             Response.AddHeader("Content-Disposition", "attachment; filename=" + file);
             Response.Cache.SetCacheability(HttpCacheability.NoCache);
-            Response.ContentType = "Content-Type=application/x-rdp rdp;charset=ISO-8859-1";
+            Response.ContentType = "application/x-rdp;charset=ISO-8859-1";
 		    Response.AddHeader("Content-Length", value.Length.ToString());
             Response.Write(value);
             Response.End();

@@ -122,9 +122,15 @@ namespace EasyAmazonEC2.Tests
             page.Press("GetAddress");
             Assert.Equal("localhost", page.Fields["MachineAddress"]);
 
+            string id = page.Fields["MachineID"];
             page.Fields["MachineID"] = "i-00000000";
             page.Press("GetAddress");
             Assert.Equal("<Not yet configured>", page.Fields["MachineAddress"]);
+
+            // The page takes back the placeholder it showed
+            page.Fields["MachineID"] = id;
+            page.Press("GetAddress");
+            Assert.Equal("localhost", page.Fields["MachineAddress"]);
         }
 
         [Fact]
