@@ -78,18 +78,18 @@ namespace EasyAmazonEC2
       // existing with only the earlier ports open.
       foreach ( string permission in permissions )
       {
-        AuthorizeSecurityGroupIngressRequest authorizeSSHrequest = 
+        AuthorizeSecurityGroupIngressRequest authorizeRequest = 
         new AuthorizeSecurityGroupIngressRequest();
-        authorizeSSHrequest.GroupName = groupName;
-        authorizeSSHrequest.IpProtocol = "tcp";
+        authorizeRequest.GroupName = groupName;
+        authorizeRequest.IpProtocol = "tcp";
         // From and To are the same value, so each entry opens exactly one port; a non-numeric
         // entry throws FormatException.
-        authorizeSSHrequest.FromPort = Convert.ToInt32(permission);
-        authorizeSSHrequest.ToPort = Convert.ToInt32(permission);
+        authorizeRequest.FromPort = Convert.ToInt32(permission);
+        authorizeRequest.ToPort = Convert.ToInt32(permission);
         // Allows the port from every IPv4 address.
-        authorizeSSHrequest.CidrIp = "0.0.0.0/0";
-        AuthorizeSecurityGroupIngressResponse authorizeSSHresponse = 
-        service.AuthorizeSecurityGroupIngress(authorizeSSHrequest);
+        authorizeRequest.CidrIp = "0.0.0.0/0";
+        AuthorizeSecurityGroupIngressResponse authorizeResponse = 
+        service.AuthorizeSecurityGroupIngress(authorizeRequest);
       }
     }
 
