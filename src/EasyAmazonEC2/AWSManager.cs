@@ -71,7 +71,6 @@ namespace EasyAmazonEC2
       new CreateSecurityGroupRequest();
       securityGroupRequest.GroupName = groupName;
       securityGroupRequest.GroupDescription = "This is a test security group only";
-      CreateSecurityGroupResponse securityGroupResponse =
       service.CreateSecurityGroup(securityGroupRequest);
 
       // The group is created before any port is opened, so an exception partway leaves the group
@@ -88,7 +87,6 @@ namespace EasyAmazonEC2
         authorizeRequest.ToPort = Convert.ToInt32(permission);
         // Allows the port from every IPv4 address.
         authorizeRequest.CidrIp = "0.0.0.0/0";
-        AuthorizeSecurityGroupIngressResponse authorizeResponse = 
         service.AuthorizeSecurityGroupIngress(authorizeRequest);
       }
     }
@@ -101,9 +99,7 @@ namespace EasyAmazonEC2
       CreateKeyPairResponse keyPairResp = service.CreateKeyPair(keyPairReq);
       // The private key is returned only to the caller; this class keeps no copy, and it is needed
       // later by GetInstancePassword.
-      string privateKeyMaterial = keyPairResp.CreateKeyPairResult.KeyPair.KeyMaterial;
-
-      return privateKeyMaterial;
+      return keyPairResp.CreateKeyPairResult.KeyPair.KeyMaterial;
     }
 
     /// <summary>
@@ -181,8 +177,7 @@ namespace EasyAmazonEC2
       // Empty data means the password is not yet available; null tells the caller to retry later.
       if (passwordData.Length == 0)
         return null;
-      string password = TorroRia.opensslkey.GetImagePassword(keyPrivate, passwordData);
-      return password;
+      return TorroRia.opensslkey.GetImagePassword(keyPrivate, passwordData);
     }
 
     public string GetInstanceLogs(string instanceId)
